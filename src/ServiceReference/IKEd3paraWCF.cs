@@ -29,11 +29,8 @@ namespace KEd3paraBD.ServiceReference {
         [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_DataRequest(string ProviderName, object[] Data);
         
-        /// <summary>
-        /// No known-type attribute here, so an object[] result would not deserialize unless it is
-        /// declared elsewhere in the contract.
-        /// </summary>
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKEd3paraWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKEd3paraWCF/AS_GetProviderNamesResponse")]
+        [global::System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [global::System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKEd3paraWCF/AS_GetParams", ReplyAction="http://kactus/IKEd3paraWCF/AS_GetParamsResponse")]
