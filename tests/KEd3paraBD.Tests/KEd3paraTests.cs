@@ -116,7 +116,7 @@ namespace KEd3paraBD.Tests
 			Assert.Equal(new object[] { "Luis Perez" }, (object[])filas.Single());
 			Assert.Equal("", parametros);
 
-			parametros = DBNull.Value;
+			parametros = new object[0];
 			filas = (object[])appServer.AS_GetRecords("ciudades", -1, out registros, 0, null, ref parametros, ref owner);
 			Assert.Equal(filas.Length, registros);
 			Assert.Contains(filas, fila => ((object[])fila)[0].Equals("MED"));
@@ -153,6 +153,34 @@ namespace KEd3paraBD.Tests
 			object parametros = new object[] { 1.5, "CT002" };
 			appServer.AS_Execute("programas", "UPDATE programas SET salidas = salidas * @p0 WHERE codigo = @p1", ref parametros, ref owner);
 			Assert.Equal(1, parametros);
+		}
+
+		[Fact]
+		public void AS_GetRecordsWrapsDBNullAndLoneParamsInOneElementArrays()
+		{
+			int registros;
+			object parametros = DBNull.Value;
+			object[] filas = (object[])appServer.AS_GetRecords("empleados", -1, out registros, 0, "SELECT @p0", ref parametros, ref owner);
+			Assert.Equal(new object[] { "" }, (object[])filas.Single());
+			Assert.Equal("", parametros);
+
+			parametros = 5;
+			filas = (object[])appServer.AS_GetRecords("empleados", -1, out registros, 0, "SELECT @p0", ref parametros, ref owner);
+			Assert.Equal(new object[] { 5L }, (object[])filas.Single());
+			Assert.Equal("", parametros);
+		}
+
+		[Fact]
+		public void AS_DataRequestWithNeitherDBNullNorArrayThrowsInvalidCast()
+		{
+			Assert.Throws<InvalidCastException>(() => appServer.AS_DataRequest("empleados", "1"));
+		}
+
+		[Fact]
+		public void ServerFaultComesAsCOMExceptionWithTheServerText()
+		{
+			COMException e = Assert.Throws<COMException>(() => appServer.AS_GetParams("nada", ref owner));
+			Assert.Contains("no such table: nada", e.Message);
 		}
 		#endregion Midas.IAppServer
 
