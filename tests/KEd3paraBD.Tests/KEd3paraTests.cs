@@ -150,9 +150,9 @@ namespace KEd3paraBD.Tests
 		[Fact]
 		public void AS_ExecuteReturnsRowsChangedInParams()
 		{
-			object parametros = new object[] { 1.5, "CT002" };
-			appServer.AS_Execute("programas", "UPDATE programas SET salidas = salidas * @p0 WHERE codigo = @p1", ref parametros, ref owner);
-			Assert.Equal(1, parametros);
+			object parametros = new object[] { 1, 3 };
+			appServer.AS_Execute("empleados", "UPDATE empleados SET salario = salario WHERE codigo IN (@p0, @p1)", ref parametros, ref owner);
+			Assert.Equal(2, parametros);
 		}
 
 		[Fact]
