@@ -175,7 +175,7 @@ namespace AppServer
 
 		public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
 		{
-			return Query("SELECT * FROM " + Table(ProviderName) + " WHERE " + Table(Columns(ProviderName)[0]) + " = @p0", Row).FirstOrDefault();
+			return ((object[])AS_DataRequest(ProviderName, new object[] { Row })).FirstOrDefault();
 		}
 
 		public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
