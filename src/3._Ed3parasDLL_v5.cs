@@ -131,11 +131,11 @@ namespace KEd3paraBD
                 object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (retorno == null) ? DBNull.Value : retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                // The server may have applied the delta already: reconnect, but do not send it again.
                 InicializaServer();
-                object retorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (retorno == null) ? DBNull.Value : retorno;
+                throw new COMException(e.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -638,14 +638,11 @@ namespace KEd3paraBD
                 pDataOUT = (object)pData_OUT_COM;
                 return resultado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                // The server may have run the statement already: reconnect, but do not send it again.
                 InicializaServer();
-                object[] Data_In = (object[])pDataIN;
-                object[] pData_OUT_COM;
-                int resultado = com.EjecutarSQL(Data_In, out pData_OUT_COM, out pStError);
-                pDataOUT = (object)pData_OUT_COM;
-                return resultado;
+                throw new COMException(e.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
