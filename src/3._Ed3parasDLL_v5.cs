@@ -369,6 +369,11 @@ namespace KEd3paraBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The previous channel is released first; after a communication fault only Abort is safe.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<KEd3paraBD.ServiceReference.IKEd3paraWCF>(valueA, valueB).Channel;
         }
 		
