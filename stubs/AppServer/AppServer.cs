@@ -31,12 +31,11 @@ namespace AppServer
 		}
 
 		/// <summary>
-		/// Opens the host of service (AppServerService by default) on
-		/// net.tcp://localhost:{port}/IKEd3paraWCF with the client's binding.
+		/// Opens the host on net.tcp://localhost:{port}/IKEd3paraWCF with the client's binding.
 		/// </summary>
-		public static ServiceHost Open(int port, Type service = null)
+		public static ServiceHost Open(int port)
 		{
-			ServiceHost host = new ServiceHost(service ?? typeof(AppServerService));
+			ServiceHost host = new ServiceHost(typeof(AppServerService));
 			KnownTypesOperationBehavior.Apply(host.AddServiceEndpoint(typeof(IKEd3paraWCF),
 				new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + port + "/IKEd3paraWCF"));
 			host.Open();

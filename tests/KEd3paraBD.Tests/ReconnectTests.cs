@@ -4,10 +4,7 @@ using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using System.Threading;
-using AppServer;
 using KEd3paraBD;
-using KEd3paraBD.ServiceReference;
 using Xunit;
 
 namespace KEd3paraBD.Tests
@@ -21,11 +18,12 @@ namespace KEd3paraBD.Tests
 		private object owner = null;
 
 		/// <summary>
-		/// Mono reports the cut as a timeout: AS_GetRecords is sent again, EjecutarSQL is not, and the
-		/// next call goes through the rebuilt channel.
+		/// Mono reports the cut as a timeout: AS_GetRecords is sent again; AS_ApplyUpdates and
+		/// EjecutarSQL, which may have run on the server, are not, and the next call goes through the
+		/// rebuilt channel.
 		/// </summary>
 		[Fact]
-		public void AS_GetRecordsAndEjecutarSQLReturnRowsAfterServerRestart()
+		public void AfterServerRestartReadsAreSentAgainAndWritesAreNot()
 		{
 			using (Servidor servidor = new Servidor())
 			using (KEd3para ed3para = servidor.Conectar())
@@ -37,9 +35,16 @@ namespace KEd3paraBD.Tests
 				Assert.Equal(new object[] { "Marta Ruiz" }, (object[])filas[0]);
 
 				servidor.Reiniciar();
+				int errores;
+				object delta = new object[] { new object[] { "TUN", "Tunja" } };
+				COMException e = Assert.Throws<COMException>(() => ed3para.AS_ApplyUpdates("ciudades", delta, 0, out errores, ref owner));
+				Assert.Contains(Message, e.Message);
+				Assert.Null(ed3para.AS_RowRequest("ciudades", "TUN", 0, ref owner));
+
+				servidor.Reiniciar();
 				object salida;
 				string error;
-				COMException e = Assert.Throws<COMException>(() => ed3para.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
+				e = Assert.Throws<COMException>(() => ed3para.EjecutarSQL(new object[] { "INSERT INTO ciudades VALUES ('NEI', 'Neiva')" }, out salida, out error));
 				Assert.Contains(Message, e.Message);
 				Assert.Equal(0, ed3para.EjecutarSQL(new object[] { "SELECT nombre FROM empleados WHERE codigo = @p0", 1 }, out salida, out error));
 				Assert.Equal(new object[] { "Ana Gomez" }, (object[])((object[])salida)[0]);
@@ -58,54 +63,6 @@ namespace KEd3paraBD.Tests
 				servidor.Reiniciar();
 				COMException e = Assert.Throws<COMException>(() => ed3para.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
 				Assert.Equal("Usuario o clave incorrectos", e.Message);
-			}
-		}
-
-		/// <summary>
-		/// The stand-in server, answering a second and a half late: the work is done before the client
-		/// times out.
-		/// </summary>
-		public class ServidorLento : AppServerService, IKEd3paraWCF
-		{
-			public new object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
-			{
-				object retorno = base.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-				Thread.Sleep(1500);
-				return retorno;
-			}
-
-			public new int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
-			{
-				int retorno = base.EjecutarSQL(pDataIN, out pDataOUT, out pStError);
-				Thread.Sleep(1500);
-				return retorno;
-			}
-		}
-
-		[Fact]
-		public void AS_ApplyUpdatesAndEjecutarSQLAreNotSentAgainAfterATimeout()
-		{
-			using (Servidor servidor = new Servidor())
-			{
-				// Abort: Mono's Close of a host that never had a connection waits a minute.
-				servidor.Host.Abort();
-				servidor.Host = AppServerService.Open(servidor.Port, typeof(ServidorLento));
-				using (KEd3para ed3para = servidor.Conectar())
-				{
-					// Sent again, the row would come back as a UNIQUE error instead of the timeout.
-					((IContextChannel)Canal(ed3para)).OperationTimeout = TimeSpan.FromMilliseconds(500);
-					int errores;
-					object delta = new object[] { new object[] { "TUN", "Tunja" } };
-					COMException e = Assert.Throws<COMException>(() => ed3para.AS_ApplyUpdates("ciudades", delta, 0, out errores, ref owner));
-					Assert.Contains(Message, e.Message);
-
-					((IContextChannel)Canal(ed3para)).OperationTimeout = TimeSpan.FromMilliseconds(500);
-					object salida;
-					string error;
-					e = Assert.Throws<COMException>(() => ed3para.EjecutarSQL(new object[] { "INSERT INTO ciudades VALUES ('NEI', 'Neiva')" }, out salida, out error));
-					Assert.Contains(Message, e.Message);
-					Assert.Equal(new object[] { "NEI", "Neiva" }, (object[])ed3para.AS_RowRequest("ciudades", "NEI", 0, ref owner));
-				}
 			}
 		}
 
