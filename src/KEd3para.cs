@@ -159,20 +159,20 @@ namespace KEd3paraBD
             }
             // The service takes ref object[], so a lone value is wrapped in a one-element array.
             // An array is passed as it is.
-            object[] lol;
+            object[] Params_In;
             if ((Params is object[]) && (!(Params is System.DBNull)))
             {
-                lol = (object[])Params;
+                Params_In = (object[])Params;
             }
             else
             {
-                lol = new object[1];
-                lol[0] = Params;
+                Params_In = new object[1];
+                Params_In[0] = Params;
             }
             try
             {
                 // Appserver para obtener los datos de un query.
-                object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lol, ref OwnerData);
+                object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_In, ref OwnerData);
                 // Se vacían los parámetros, como en el appserver de MIDAS.
                 Params = "";
                 return retorno;
@@ -185,7 +185,7 @@ namespace KEd3paraBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lol, ref OwnerData);
+                object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_In, ref OwnerData);
                 // Se vacían los parámetros, como en el appserver de MIDAS.
                 Params = "";
                 return retorno;
@@ -193,7 +193,7 @@ namespace KEd3paraBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref lol, ref OwnerData);
+                object retorno = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_In, ref OwnerData);
                 // Se vacían los parámetros, como en el appserver de MIDAS.
                 Params = "";
                 return retorno;
@@ -206,24 +206,24 @@ namespace KEd3paraBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] lol;
+            object[] Data_In;
             // Anything other than DBNull must already be an object[]. Another type fails the cast,
             // and that happens before the try, so it reaches the caller as InvalidCastException,
             // not COMException.
             if (!(Data is System.DBNull))
             {
-                lol = (object[])Data;
+                Data_In = (object[])Data;
             }
             else
             {
-                lol = new object[1];
-                lol[0] = "";
+                Data_In = new object[1];
+                Data_In[0] = "";
             }
             
             try
             {
                 // Appserver para obtener los datos de una petición genérica.
-                object retorno = com.AS_DataRequest(ProviderName, lol);
+                object retorno = com.AS_DataRequest(ProviderName, Data_In);
                 
                 return retorno;
             }
@@ -235,7 +235,7 @@ namespace KEd3paraBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retorno = com.AS_DataRequest(ProviderName, lol);
+                object retorno = com.AS_DataRequest(ProviderName, Data_In);
 
                 return retorno;
             }
