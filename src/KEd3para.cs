@@ -390,7 +390,7 @@ namespace KEd3paraBD
                 object[] Data = (object[])p_data_in;
                 object[] Data_out;
                 int retorno = com.ProgramLogin(Data, out Data_out, out p_txtError);
-                p_data_out = (object)Data_out;
+                p_data_out = Data_out;
                 return retorno;
             }
             // Errores predefinidos.
@@ -438,7 +438,7 @@ namespace KEd3paraBD
                  // Convierte a object[].
                 object[] Data_Out;
                 int retorno = com.Generic(Data_In, out Data_Out);
-                pDataOUT = (object)Data_Out;
+                pDataOUT = Data_Out;
                 return retorno;
             }
             // Errores predefinidos.
@@ -518,7 +518,7 @@ namespace KEd3paraBD
                 object[] pData_OUT_COM;
                 
                 com.BuscarPathProgramaArreglo(Data_In, pStParams, pStTipUsua, pStCodUsua, out pData_OUT_COM);
-                pDataOUT = (object)pData_OUT_COM;
+                pDataOUT = pData_OUT_COM;
             }
             // Errores predefinidos.
             catch (FaultException e)
@@ -624,7 +624,7 @@ namespace KEd3paraBD
                 object[] Data_In = (object[])pDataIN;
                 object[] pData_OUT_COM;
                 int resultado=com.EjecutarSQL(Data_In, out pData_OUT_COM, out pStError);
-                pDataOUT = (object)pData_OUT_COM;
+                pDataOUT = pData_OUT_COM;
                 return resultado;
             }
             // Errores predefinidos.
@@ -640,7 +640,7 @@ namespace KEd3paraBD
                 object[] Data_In = (object[])pDataIN;
                 object[] pData_OUT_COM;
                 int resultado = com.EjecutarSQL(Data_In, out pData_OUT_COM, out pStError);
-                pDataOUT = (object)pData_OUT_COM;
+                pDataOUT = pData_OUT_COM;
                 return resultado;
             }
             catch (TimeoutException e)
