@@ -160,7 +160,7 @@ namespace KEd3paraBD
             // The service takes ref object[], so a lone value is wrapped in a one-element array.
             // An array is passed as it is.
             object[] Params_In;
-            if ((Params is object[]) && (!(Params is System.DBNull)))
+            if (Params is object[])
             {
                 Params_In = (object[])Params;
             }
