@@ -223,9 +223,7 @@ namespace KEd3paraBD
             try
             {
                 // Appserver para obtener los datos de una petición genérica.
-                object retorno = com.AS_DataRequest(ProviderName, Data_In);
-                
-                return retorno;
+                return com.AS_DataRequest(ProviderName, Data_In);
             }
             // Errores predefinidos.
             catch (FaultException e)
@@ -235,9 +233,7 @@ namespace KEd3paraBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retorno = com.AS_DataRequest(ProviderName, Data_In);
-
-                return retorno;
+                return com.AS_DataRequest(ProviderName, Data_In);
             }
             catch (TimeoutException e)
             {
