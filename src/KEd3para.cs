@@ -594,7 +594,7 @@ namespace KEd3paraBD
 		
 		#endregion WS
 
-		//** Disposible**//
+		//** IDisposable **//
         public void Dispose()
         {
             // A faulted WCF channel throws on Close, so it has to be aborted instead.
@@ -660,7 +660,7 @@ namespace KEd3paraBD
         {
         }
         #endregion
-        #endregion KF_EjecutablesDll
+        #endregion INTERFACE IKEd3para
 	}
 	#endregion KEd3para
 }
