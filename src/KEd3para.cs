@@ -358,7 +358,7 @@ namespace KEd3paraBD
 
 	    #region INTERFACE IKEd3para
         /// <summary>
-        /// valueA and valueB go unchanged to ServiceWrapper to build the channel. They are also
+        /// valueA (host) and valueB (port) go unchanged to ServiceWrapper to build the channel. They are also
         /// kept for reconnection.
         /// </summary>
         public void Set_Appserver(String valueA, String valueB)

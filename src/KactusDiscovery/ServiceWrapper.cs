@@ -9,18 +9,18 @@ namespace KactusDiscovery
 {
 	#region ServiceWrapper
 	/// <summary>
-	/// Builds the WCF channel to the application server: valueA is its host, valueB its port.
-	/// The endpoint is net.tcp://{valueA}:{valueB}/{contract name}; net.tcp gives the session the
+	/// Builds the WCF channel to the application server at host and port.
+	/// The endpoint is net.tcp://{host}:{port}/{contract name}; net.tcp gives the session the
 	/// contract requires.
 	/// </summary>
 	public class ServiceWrapper<T>
 	{
 		private readonly ChannelFactory<T> factory;
 
-		public ServiceWrapper(string valueA, string valueB)
+		public ServiceWrapper(string host, string port)
 		{
 			factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-				new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name));
+				new EndpointAddress("net.tcp://" + host + ":" + port + "/" + typeof(T).Name));
 			KnownTypesOperationBehavior.Apply(factory.Endpoint);
 		}
 
